@@ -1,3 +1,5 @@
+[assembly: MelonLoader.MelonInfo(typeof(HomeGymMod.GymCore), "Home Gym", "1.0.0", "Home Gym")]
+
 namespace HomeGymMod
 {
     using System;
@@ -285,6 +287,9 @@ namespace HomeGymMod
             Kit.Log?.Msg("Fitness: " + msg);
             return msg;
         }
+
+        /// <summary>Harmony prefix on PlayerHealth.TakeDamage: Strength takes its share off the hit.</summary>
+        public static void TakeDamagePrefix(ref float damage) => damage *= 1f - DamageCut(Level(Stat.Strength));
 
         // ---- making it show ----
 

@@ -105,8 +105,8 @@ namespace ZenroLix
             float x = Screen.width * 0.5f - w * 0.5f;
             // Example: on 1920x1080 the bar sits at x = 850, y = 774.4.
             float y = Screen.height * 0.68f + 40f;
-            ElleFen.FortifyApi.UiFill(new Rect(x, y, w, 8f), new Color(0f, 0f, 0f, 0.6f));
-            ElleFen.FortifyApi.UiFill(new Rect(x, y, w * Progress, 8f), new Color(1f, 1f, 1f, 0.9f));
+            Ui.Fill(new Rect(x, y, w, 8f), new Color(0f, 0f, 0f, 0.6f));
+            Ui.Fill(new Rect(x, y, w * Progress, 8f), new Color(1f, 1f, 1f, 0.9f));
         }
     }
 }

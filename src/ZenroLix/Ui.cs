@@ -40,7 +40,7 @@ namespace ZenroLix
             _mouse = MouseGui();
             // A press stays latched for its own frame and the next one, then is dropped if nothing
             // used it.
-            if (InputUtil.MouseDown(0))
+            if (ElleFen.Keys.MouseDown(0))
             {
                 _click = true;
                 _clickFrame = Time.frameCount;
