@@ -45,8 +45,9 @@ namespace HomeGymMod
 
         public static bool Active => _piece != null;
 
-        /// <summary>The bench marker's place on the meter, 0 to 1.</summary>
-        internal static float Marker => Mathf.PingPong(_t * Sweep, 1f);
+        /// <summary>The marker's place on the meter, 0 to 1: the sweep on the bench, the pace on the
+        /// treadmill, the time left for the called punch on the bag.</summary>
+        internal static float Marker => _stat == Stat.Strength ? Mathf.PingPong(_t * Sweep, 1f) : _stat == Stat.Cardio ? _pace : _t / CallSeconds;
 
         public static void TryUse(GameObject piece)
         {
@@ -178,37 +179,32 @@ namespace HomeGymMod
             float x = Screen.width * 0.5f - w * 0.5f, y = Screen.height * 0.6f;
             Ui.Fill(new Rect(x - 12f, y - 12f, w + 24f, 160f), new Color(0f, 0f, 0f, 0.6f));
             string title, count;
+            float low, high;
             if (_stat == Stat.Strength)
             {
-                title = "Bench press: Space when the marker is in the green";
-                Meter(new Rect(x, y + 40f, w, 16f), GreenLow, GreenHigh, Marker);
+                (title, low, high) = ("Bench press: Space when the marker is in the green", GreenLow, GreenHigh);
                 count = $"Reps {_good}/{Reps}   Misses {_misses}/{MaxMisses}";
             }
             else if (_stat == Stat.Cardio)
             {
-                title = "Treadmill: tap A and D in turn, keep the pace in the green";
-                Meter(new Rect(x, y + 40f, w, 16f), PaceLow, PaceHigh, _pace);
+                (title, low, high) = ("Treadmill: tap A and D in turn, keep the pace in the green", PaceLow, PaceHigh);
                 count = $"In the green {_t:0.0}/{RunSeconds:0} s";
             }
             else
             {
-                title = $"Heavy bag: {PunchNames[_call]} ({Punches[_call]})!";
-                Meter(new Rect(x, y + 40f, w, 16f), 0f, _t / CallSeconds, _t / CallSeconds);
+                (title, low, high) = ($"Heavy bag: {PunchNames[_call]} ({Punches[_call]})!", 0f, Marker);
                 count = $"Hits {_good}/{Hits}   Misses {_misses}/{MaxMisses}";
             }
+            // A bar with a green band and a white marker.
+            var r = new Rect(x, y + 40f, w, 16f);
+            Ui.Fill(r, new Color(0.25f, 0.25f, 0.28f, 0.95f));
+            Ui.Fill(new Rect(r.x + r.width * low, r.y, r.width * (high - low), r.height), new Color(0.2f, 0.8f, 0.3f, 0.95f));
+            Ui.Fill(new Rect(r.x + r.width * Marker - 2f, r.y - 4f, 4f, r.height + 8f), Color.white);
             Ui.Text(new Rect(x, y, w, 30f), title, 18, Color.white);
             Ui.Text(new Rect(x, y + 64f, w, 26f), count, 16, Color.white);
             Ui.Text(new Rect(x, y + 94f, w, 26f),
                 $"{Fitness.Names[(int)_stat]} {Fitness.Level(_stat)}: {Fitness.Xp(_stat)}/{Fitness.Need(_stat)} sets to the next level, {Fitness.Today(_stat)}/{Fitness.SetsPerDay} today   (Esc: stop)",
                 14, new Color(0.8f, 0.8f, 0.8f));
-        }
-
-        // A bar with a green band and a white marker.
-        private static void Meter(Rect r, float low, float high, float at)
-        {
-            Ui.Fill(r, new Color(0.25f, 0.25f, 0.28f, 0.95f));
-            Ui.Fill(new Rect(r.x + r.width * low, r.y, r.width * (high - low), r.height), new Color(0.2f, 0.8f, 0.3f, 0.95f));
-            Ui.Fill(new Rect(r.x + r.width * at - 2f, r.y - 4f, 4f, r.height + 8f), Color.white);
         }
     }
 }
