@@ -55,13 +55,23 @@ public static class World
         tex.LoadRawTextureData(new Il2CppInterop.Runtime.InteropTypes.Arrays.Il2CppStructArray<byte>(bytes));
         managers.AddComponent<InstancingManager>().BackedInstanceObjects.Add(new InstanceObjectData { Id = "Tree_Pine", PositionData = tex, InstanceCount = 10 });
 
+        NewPlayer();
+        Me.SetActive(false);
+    }
+
+    // The game makes a new player on each load; its inventory comes from the save.
+    private static void NewPlayer()
+    {
+        var old = Me;
         Me = new GameObject("Player");
         Me.AddComponent<Player>();
         Me.AddComponent<PlayerMovement>();
         Me.AddComponent<PlayerHealth>();
         Me.AddComponent<PlayerInventory>();
         new GameObject("Fists").AddComponent<PunchController>().transform.SetParent(Me.transform, false);
-        Me.SetActive(false);
+        if (old == null) return;
+        Inventory.Items.AddRange(old.GetComponent<PlayerInventory>().Items);
+        UnityEngine.Object.Destroy(old);
     }
 
     public static PlayerInventory Inventory => Me.GetComponent<PlayerInventory>();
@@ -70,9 +80,7 @@ public static class World
     // Enters the save in SaveFolder, the player at the origin facing north.
     public static void Load()
     {
-        Me.SetActive(true);
-        Me.transform.position = Vector3.zero;
-        Me.transform.rotation = Quaternion.identity;
+        NewPlayer();
         Player.Local = Me.GetComponent<Player>();
         (Loader.LoadedGameFolderPath, Loader.IsGameLoaded) = (SaveFolder, true);
         Frame();
@@ -82,8 +90,8 @@ public static class World
     {
         Loader.IsGameLoaded = false;
         Player.Local = null;
-        Me.SetActive(false);
         Frame();
+        Me.SetActive(false);
     }
 
     public static string Buy(string id)

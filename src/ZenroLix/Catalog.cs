@@ -15,8 +15,8 @@ namespace ZenroLix
     {
         public string Id, Name, Description;
         public PlaceKind Kind;
-        public float Price, RotateStep = 90f;
-        public int StackLimit = 10;
+        public float Price, RotateStep;
+        public int StackLimit;
         public Color IconColor;
         public Func<GameObject> BuildModel, IconModel;
     }
