@@ -107,8 +107,7 @@ public static class World
     public static void Frame()
     {
         Time.frameCount++;
-        Time.deltaTime = Time.unscaledDeltaTime = Dt;
-        Time.time += Dt;
+        Time.deltaTime = Dt;
         Time.unscaledTime += Dt;
         // The game's sprint drains 20 stamina a second.
         if (Sprinting) Movement.SetStamina(Math.Max(0f, Movement.CurrentStaminaReserve - 20f * Dt));

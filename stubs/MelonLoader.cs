@@ -14,11 +14,9 @@ namespace MelonLoader
     public class MelonInfoAttribute : Attribute
     {
         public MelonInfoAttribute(Type type, string name, string version, string author, string downloadLink = null)
-            => (SystemType, Name, Version, Author) = (type, name, version, author);
+            => (SystemType, Name) = (type, name);
         public Type SystemType { get; }
         public string Name { get; }
-        public string Version { get; }
-        public string Author { get; }
     }
 
     public abstract class MelonMod
@@ -64,7 +62,7 @@ namespace MelonLoader
         public static MelonPreferences_Category CreateCategory(string identifier, string display_name)
         {
             var c = GetCategory(identifier);
-            if (c == null) Categories.Add(c = new MelonPreferences_Category(identifier, display_name));
+            if (c == null) Categories.Add(c = new MelonPreferences_Category(identifier));
             return c;
         }
 
@@ -87,9 +85,8 @@ namespace MelonLoader
     public class MelonPreferences_Category
     {
         internal readonly List<MelonPreferences_Entry> Entries = new List<MelonPreferences_Entry>();
-        internal MelonPreferences_Category(string identifier, string display_name) => (Identifier, DisplayName) = (identifier, display_name);
+        internal MelonPreferences_Category(string identifier) => Identifier = identifier;
         public string Identifier { get; }
-        public string DisplayName { get; }
 
         public MelonPreferences_Entry<T> CreateEntry<T>(string identifier, T default_value, string display_name = null, string description = null)
         {

@@ -96,11 +96,9 @@ namespace UnityEngine
     {
         public const float PI = MathF.PI, Deg2Rad = PI / 180f, Rad2Deg = 180f / PI;
         public static float Clamp01(float v) => Math.Clamp(v, 0f, 1f);
-        public static float Clamp(float v, float min, float max) => Math.Clamp(v, min, max);
         public static int CeilToInt(float v) => (int)MathF.Ceiling(v);
         public static int Max(int a, int b) => Math.Max(a, b);
         public static float Max(float a, float b) => MathF.Max(a, b);
-        public static float Abs(float v) => MathF.Abs(v);
         public static float Sin(float v) => MathF.Sin(v);
         public static float Atan2(float y, float x) => MathF.Atan2(y, x);
         public static float Round(float v) => MathF.Round(v);
@@ -111,7 +109,7 @@ namespace UnityEngine
 
     public static class Time
     {
-        public static float time, unscaledTime, deltaTime, unscaledDeltaTime;
+        public static float unscaledTime, deltaTime;
         public static int frameCount;
     }
 
@@ -122,7 +120,6 @@ namespace UnityEngine
         /// <summary>Set by the host each frame: the keys and mouse buttons held, and those that went down this frame.</summary>
         public static readonly HashSet<KeyCode> Held = new HashSet<KeyCode>(), Down = new HashSet<KeyCode>();
         public static Vector3 mousePosition;
-        public static bool GetKey(KeyCode k) => Held.Contains(k);
         public static bool GetKeyDown(KeyCode k) => Down.Contains(k);
         public static bool GetMouseButton(int b) => Held.Contains(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonDown(int b) => Down.Contains(KeyCode.Mouse0 + b);
@@ -217,8 +214,7 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
     }
 
-    public class Behaviour : Component { public bool enabled = true; }
-    public class MonoBehaviour : Behaviour { }
+    public class MonoBehaviour : Component { }
 
     public class Transform : Component
     {
@@ -276,8 +272,6 @@ namespace UnityEngine
 
         public bool IsChildOf(Transform t) => this == t || (parent != null && parent.IsChildOf(t));
         public Transform Find(string n) => children.FirstOrDefault(c => c.name == n);
-        public int childCount => children.Count;
-        public Transform GetChild(int i) => children[i];
     }
 
     public class RectTransform : Transform { public Vector2 anchoredPosition; }
@@ -347,9 +341,9 @@ namespace UnityEngine
         public static Sprite Create(Texture2D tex, Rect rect, Vector2 pivot) => new Sprite { texture = tex };
     }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
+    public enum CameraClearFlags { SolidColor = 2 }
 
-    public class Camera : Behaviour
+    public class Camera : Component
     {
         public CameraClearFlags clearFlags;
         public Color backgroundColor;
@@ -391,7 +385,7 @@ namespace UnityEngine
 namespace UnityEngine.AI
 {
     public enum NavMeshObstacleShape { Capsule, Box }
-    public class NavMeshObstacle : Behaviour
+    public class NavMeshObstacle : Component
     {
         public NavMeshObstacleShape shape;
         public Vector3 center, size;
@@ -401,7 +395,7 @@ namespace UnityEngine.AI
 
 namespace UnityEngine.UI
 {
-    public class GridLayoutGroup : Behaviour
+    public class GridLayoutGroup : Component
     {
         public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
         public Constraint constraint;
