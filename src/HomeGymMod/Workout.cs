@@ -25,6 +25,7 @@ namespace HomeGymMod
         // On the bench and the bag this many misses end the set without counting it.
         private const int MaxMisses = 3;
 
+        private static readonly KeyCode[] Steps = { KeyCode.A, KeyCode.D };
         private static readonly KeyCode[] Punches = { KeyCode.W, KeyCode.A, KeyCode.D };
         private static readonly string[] PunchNames = { "Jab", "Left hook", "Right hook" };
         private static readonly System.Random Rng = new System.Random();
@@ -117,7 +118,7 @@ namespace HomeGymMod
 
         private static void Tread(float dt)
         {
-            foreach (var k in new[] { KeyCode.A, KeyCode.D })
+            foreach (var k in Steps)
             {
                 if (!Keys.Pressed(k)) continue;
                 // The same key twice adds nothing.
