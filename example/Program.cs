@@ -47,7 +47,7 @@ for (string line; (line = Console.ReadLine()) != null;)
                 Console.WriteLine($"punch damage {pc.MinPunchDamage:0.#} to {pc.MaxPunchDamage:0.#}");
                 break;
             case "day": S1API.GameTime.TimeManager.ElapsedDays++; World.Frame(); Console.WriteLine("day " + S1API.GameTime.TimeManager.ElapsedDays); break;
-            case "save": Il2CppScheduleOne.DevUtilities.Singleton<Il2CppScheduleOne.Persistence.SaveManager>.Instance.Save(); Console.WriteLine("saved"); break;
+            case "save": World.Save(); Console.WriteLine("saved"); break;
             case "gui":
                 foreach (var d in GUI.Drawn)
                 {

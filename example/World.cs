@@ -94,6 +94,9 @@ public static class World
         Me.SetActive(false);
     }
 
+    // The game saves: what it writes of its own the stand-in leaves out.
+    public static void Save() => Il2CppScheduleOne.DevUtilities.Singleton<SaveManager>.Instance.Save();
+
     public static string Buy(string id)
     {
         var listing = UnityEngine.Object.FindObjectsOfType<ShopInterface>().SelectMany(s => s.Listings).FirstOrDefault(l => l.Item.ID == id);

@@ -133,7 +133,7 @@ public class GymTests : IDisposable
         Assert.Contains("GYM_Mat (1.97, 0, -0.35) (1, 0, 0)", placed);
 
         World.Hold(KeyCode.Space);
-        Il2CppScheduleOne.DevUtilities.Singleton<Il2CppScheduleOne.Persistence.SaveManager>.Instance.Save();
+        World.Save();
         World.Leave();
         Assert.Empty(Placed());
         Assert.Equal(5, Trunks);
@@ -285,7 +285,7 @@ public class GymTests : IDisposable
     {
         Fitness.AddSet(Stat.Cardio);
         Fitness.AddSet(Stat.Cardio);
-        Il2CppScheduleOne.DevUtilities.Singleton<Il2CppScheduleOne.Persistence.SaveManager>.Instance.Save();
+        World.Save();
         World.Leave();
         Assert.Equal(0, Fitness.Level(Stat.Cardio));
         World.Load();
