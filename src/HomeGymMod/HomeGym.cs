@@ -297,8 +297,7 @@ namespace HomeGymMod
         /// for the current one (only when SpeedOk), and asks for a fresh punch check.</summary>
         public static void Apply()
         {
-            if (!SpeedOk) return;
-            try
+            if (SpeedOk) try
             {
                 float next = SpeedFactor(_d.Level[(int)Stat.Cardio]);
                 // Multiplying by the ratio keeps any other change to the shared multiplier.

@@ -115,9 +115,9 @@ namespace ZenroLix
         public static void Image(Rect r, Texture2D tex)
         {
             if (tex == null) return;
-            // Keyed by native pointer. Once cached, the style is reused for that pointer without
-            // checking the texture again.
-            if (!Pictures.TryGetValue(tex.Pointer, out GUIStyle s) || s == null)
+            // Keyed by native pointer. A cached style that holds another texture (the old one was
+            // destroyed and this one got its pointer) is rebuilt.
+            if (!Pictures.TryGetValue(tex.Pointer, out GUIStyle s) || s == null || s.normal.background != tex)
             {
                 s = new GUIStyle();
                 s.normal.background = tex;
