@@ -33,6 +33,7 @@ namespace ZenroLix
         // Each item is made once a game; a shop that lists it already gets no second listing.
         public static void Register(string[] shops)
         {
+            var sellers = UnityEngine.Object.FindObjectsOfType<ShopInterface>().Where(shop => shops.Contains(shop.ShopName)).ToArray();
             foreach (var spec in Items)
             {
                 var def = Registry.GetItem(spec.Id);
@@ -41,8 +42,8 @@ namespace ZenroLix
                     def = new ItemDefinition { ID = spec.Id, Name = spec.Name, Description = spec.Description, StackLimit = spec.StackLimit, Icon = Icon(spec) };
                     Registry.AddToRegistry(def);
                 }
-                foreach (var shop in UnityEngine.Object.FindObjectsOfType<ShopInterface>())
-                    if (shops.Contains(shop.ShopName) && !shop.Listings.Exists(l => l.Item.ID == spec.Id))
+                foreach (var shop in sellers)
+                    if (!shop.Listings.Exists(l => l.Item.ID == spec.Id))
                         shop.Listings.Add(new ShopListing { Item = def, Price = spec.Price * Kit.PriceMultiplier() });
             }
         }
