@@ -127,7 +127,7 @@ namespace HomeGymMod
             {
                 // At most one warning per 30 seconds of real time; the starting value of -100 lets
                 // the first one through at once.
-                if (UnityEngine.Time.unscaledTime - _warnedAt > 30f) { _warnedAt = UnityEngine.Time.unscaledTime; LoggerInstance.Warning("Home gym: " + e.Message); }
+                if (Time.unscaledTime - _warnedAt > 30f) { _warnedAt = Time.unscaledTime; LoggerInstance.Warning("Home gym: " + e.Message); }
             }
         }
 
@@ -245,7 +245,7 @@ namespace HomeGymMod
             _d = new Data();
             try
             {
-                var text = ElleFen.FortifyApi.GetData("Fitness");
+                var text = FortifyApi.GetData("Fitness");
                 // Empty or missing data, or JSON that reads as null, starts from zero.
                 if (!string.IsNullOrEmpty(text)) _d = JsonSerializer.Deserialize<Data>(text) ?? new Data();
             }
@@ -264,7 +264,7 @@ namespace HomeGymMod
 
         public static void Save()
         {
-            try { ElleFen.FortifyApi.SetData("Fitness", JsonSerializer.Serialize(_d)); } catch { }
+            try { FortifyApi.SetData("Fitness", JsonSerializer.Serialize(_d)); } catch { }
         }
 
         // ---- a set done ----
@@ -283,7 +283,7 @@ namespace HomeGymMod
             _d.Level[si]++;
             Apply();
             string msg = $"{Names[si]} {_d.Level[si]}: {Effect(s, _d.Level[si])}.";
-            ElleFen.FortifyApi.Notify("Home Gym", msg);
+            FortifyApi.Notify("Home Gym", msg);
             Kit.Log?.Msg("Fitness: " + msg);
             return msg;
         }
@@ -355,19 +355,19 @@ namespace HomeGymMod
         public static void Update()
         {
             Stamina();
-            if (UnityEngine.Time.unscaledTime < _nextPunchCheck) return;
+            if (Time.unscaledTime < _nextPunchCheck) return;
             // Real time, so pausing or slowing the game does not stretch the interval.
-            _nextPunchCheck = UnityEngine.Time.unscaledTime + 3f;
+            _nextPunchCheck = Time.unscaledTime + 3f;
             try
             {
                 // Your own punch; its base damage is remembered the first time it is seen.
-                var player = Il2CppScheduleOne.PlayerScripts.Player.Local;
+                var player = Player.Local;
                 if (player == null) return;
-                var pc = player.GetComponentInChildren<Il2CppScheduleOne.Combat.PunchController>(true);
+                var pc = player.GetComponentInChildren<PunchController>(true);
                 if (pc == null)
                 {
                     // Take any punch controller that belongs to this player, or the only one there is.
-                    var all = UnityEngine.Object.FindObjectsOfType<Il2CppScheduleOne.Combat.PunchController>();
+                    var all = UnityEngine.Object.FindObjectsOfType<PunchController>();
                     foreach (var p in all) if (p != null && p.transform.IsChildOf(player.transform)) { pc = p; break; }
                     if (pc == null && all.Length == 1) pc = all[0];
                 }

@@ -1,4 +1,3 @@
-using System;
 using Il2CppInterop.Runtime;
 using Il2CppScheduleOne.DevUtilities;
 using Il2CppScheduleOne.Equipping;

@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Concurrent;
 using Il2CppInterop.Runtime;
-using MelonLoader;
 
 namespace ZenroLix
 {
