@@ -133,7 +133,7 @@ namespace ElleFen
                 try
                 {
                     // Only instancers whose Id contains "tree", in any case.
-                    if (((d.Id ?? "").IndexOf("tree", StringComparison.OrdinalIgnoreCase)) < 0) continue;
+                    if ((d.Id ?? "").IndexOf("tree", StringComparison.OrdinalIgnoreCase) < 0) continue;
                     var tex = d.PositionData;
                     // The data is read as four floats per instance, so only readable RGBAFloat
                     // textures are used.

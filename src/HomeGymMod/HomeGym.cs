@@ -314,7 +314,7 @@ namespace HomeGymMod
         public static void Revert()
         {
             // Divides out only this mod's share of the multiplier.
-            if (SpeedOk) { try { PlayerMovement.StaticMoveSpeedMultiplier = PlayerMovement.StaticMoveSpeedMultiplier / _speedFactor; } catch { } }
+            if (SpeedOk) { try { PlayerMovement.StaticMoveSpeedMultiplier /= _speedFactor; } catch { } }
             _speedFactor = 1f;
             _lastStamina = -1f;
             PunchBase.Clear();
