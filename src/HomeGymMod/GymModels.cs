@@ -160,7 +160,7 @@ internal static class GymModels
               new Vector3(90f, 0f, 0f));
         }
         // console and display
-        P(t, PrimitiveType.Cube, new Vector3(0f, 1.22f, 0.98f), new Vector3(BarLowY, 0.30f, 0.09f), shell,
+        P(t, PrimitiveType.Cube, new Vector3(0f, 1.22f, 0.98f), new Vector3(0.78f, 0.30f, 0.09f), shell,
           new Vector3(30f, 0f, 0f));
         P(t, PrimitiveType.Cube, new Vector3(0f, 1.235f, 0.935f), new Vector3(0.5f, 0.15f, 0.02f), screen,
           new Vector3(30f, 0f, 0f), name: "Screen");
