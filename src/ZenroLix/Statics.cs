@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using Il2CppInterop.Runtime;
 
 namespace ZenroLix
@@ -16,8 +17,8 @@ namespace ZenroLix
                 if (klass == IntPtr.Zero) return false;
                 IntPtr f = IL2CPP.GetIl2CppField(klass, field);
                 if (f == IntPtr.Zero) return false;
-                int flags = IL2CPP.il2cpp_field_get_flags(f);
-                return (flags & 0x10) != 0 && (flags & 0x40) == 0;
+                var flags = (FieldAttributes)IL2CPP.il2cpp_field_get_flags(f);
+                return (flags & FieldAttributes.Static) != 0 && (flags & FieldAttributes.Literal) == 0;
             }
             catch { return false; }
         }
