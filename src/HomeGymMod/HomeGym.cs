@@ -158,9 +158,9 @@ namespace HomeGymMod
             /// <summary>
             /// Each array is indexed by Stat: 0 Strength, 1 Cardio, 2 Power, matching Names.
             /// </summary>
-            public int[] Level { get; set; } = new int[3];
-            public int[] Xp { get; set; } = new int[3];
-            public int[] Today { get; set; } = new int[3];
+            public int[] Level { get; set; } = new int[Names.Length];
+            public int[] Xp { get; set; } = new int[Names.Length];
+            public int[] Today { get; set; } = new int[Names.Length];
             /// <summary>
             /// -1 matches no in-game day, so the first Roll always clears Today.
             /// </summary>
@@ -235,7 +235,7 @@ namespace HomeGymMod
             int day = Day;
             if (_d.Day == day) return;
             _d.Day = day;
-            for (int i = 0; i < 3; i++) _d.Today[i] = 0;
+            for (int i = 0; i < Names.Length; i++) _d.Today[i] = 0;
         }
 
         // ---- load / save ----
@@ -254,9 +254,9 @@ namespace HomeGymMod
                 Kit.Log?.Warning("Couldn't read your fitness (" + e.Message + ").");
             }
             // A missing or too short array is replaced by zeros for all three stats, not padded.
-            if (_d.Level == null || _d.Level.Length < 3) _d.Level = new int[3];
-            if (_d.Xp == null || _d.Xp.Length < 3) _d.Xp = new int[3];
-            if (_d.Today == null || _d.Today.Length < 3) _d.Today = new int[3];
+            if (_d.Level == null || _d.Level.Length < Names.Length) _d.Level = new int[Names.Length];
+            if (_d.Xp == null || _d.Xp.Length < Names.Length) _d.Xp = new int[Names.Length];
+            if (_d.Today == null || _d.Today.Length < Names.Length) _d.Today = new int[Names.Length];
             Apply();
             Kit.Log?.Msg("Fitness ready (speed boost " + (SpeedOk ? "on" : "not available in this game version") + ").");
             if (_d.Level[0] + _d.Level[1] + _d.Level[2] > 0) Kit.Log?.Msg($"Fitness: Strength {_d.Level[0]}, Cardio {_d.Level[1]}, Power {_d.Level[2]}.");
