@@ -19,7 +19,7 @@ namespace ZenroLix
         private static bool _changed;
         private static bool _btnMoved;
         private static bool _patched;
-        private static GridLayoutGroup.Constraint _was;
+        private static GridLayoutGroup.Constraint _constraintWas;
         private static int _countWas;
         private static Vector2 _btnWas;
 
@@ -58,7 +58,7 @@ namespace ZenroLix
             if (g == null || cols < 1) return;
 
             // The grid change stays even when the menu has no close button.
-            if (!_changed) { _was = g.constraint; _countWas = g.constraintCount; _changed = true; }
+            if (!_changed) { _constraintWas = g.constraint; _countWas = g.constraintCount; _changed = true; }
             // Example: 10 slots in 4 columns gives 3 rows, which moves the button down 2 times
             // (cell height + spacing).
             int rows = Mathf.CeilToInt((float)slots / cols);
@@ -82,7 +82,7 @@ namespace ZenroLix
                 GridLayoutGroup g = menu != null ? menu.SlotGridLayout : null;
                 if (_changed && g != null)
                 {
-                    g.constraint = _was;
+                    g.constraint = _constraintWas;
                     g.constraintCount = _countWas;
                 }
                 RectTransform btn = menu != null ? menu.CloseButtonContainer : null;
